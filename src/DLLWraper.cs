@@ -269,8 +269,8 @@ namespace iutility
                 else if (overwrite == 2)
                 {
                     // The return value is ignored, so this branch always reports success unless
-                    // AppendFileOnServer throws.
-                    bool res = AppendFileOnServer(uri, ftpusername, ftppassword, file.FullName);
+                    // AppendFileOnServer throws. The bytes go to the file's URL, as in the check above.
+                    bool res = AppendFileOnServer(new Uri(rbftftpUrl + "/" + file.Name), ftpusername, ftppassword, file.FullName);
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
                     rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Append success"));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
