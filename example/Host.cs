@@ -41,7 +41,8 @@ static class Host
         {
             return new TypedValue((int)LispDataType.Int32, number);
         }
-        if (text.Split(',').Length == 3 && text.Split(',').All(part => double.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+        string[] xyz = text.Split(',');
+        if (xyz.Length == 3 && xyz.All(part => double.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
         {
             return new TypedValue((int)LispDataType.Point3d, Point3d.Parse(text));
         }
