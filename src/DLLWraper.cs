@@ -9,6 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using System.IO;
 using System.Net;
+using System.Globalization;
 using Microsoft.Win32;
 namespace iutility
 {
@@ -61,10 +62,12 @@ namespace iutility
                 gr.TranslateTransform(0, -img.Height);
                 gr.DrawImage(img, new PointF(0, 0));
             }
+            img.Dispose();
 
             // The image goes through a JPEG file and is then reloaded, so the clipboard gets the
             // JPEG-compressed pixels rather than the in-memory bitmap.
             flip.Save(defaultImgPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            flip.Dispose();
             // Image.FromFile keeps img.jpg locked until the image is disposed, and the delete
             // above needs that file unlocked on the next call.
             Image i = Image.FromFile(defaultImgPath);
@@ -86,12 +89,12 @@ namespace iutility
                 scrFile.WriteLine("PASTECLIP");
                 // These script lines answer PASTECLIP's prompts. The first corner is the requested
                 // point and the second is 100 drawing units up and right, so p = (12.5, 3) writes
-                // "12.50,3.00" and "112.50,103.00".
-                scrFile.WriteLine(p.X.ToString("0.00")+","+p.Y.ToString("0.00"));
-                scrFile.WriteLine((p.X + 100).ToString("0.00") + "," +(p.Y + 100).ToString("0.00"));
+                // "12.50,3.00" and "112.50,103.00" with a point as decimal separator in every locale.
+                scrFile.WriteLine(p.X.ToString("0.00", CultureInfo.InvariantCulture)+","+p.Y.ToString("0.00", CultureInfo.InvariantCulture));
+                scrFile.WriteLine((p.X + 100).ToString("0.00", CultureInfo.InvariantCulture) + "," +(p.Y + 100).ToString("0.00", CultureInfo.InvariantCulture));
                 // The pasted object's group 10 point may not land exactly on p, so the last entity
                 // is moved from that point back onto p.
-                scrFile.WriteLine("(command \"._move\" (entlast) \"\" (cdr (assoc 10 (entget (entlast)))) \"" + p.X.ToString("0.00") + "," + p.Y.ToString("0.00") + "\")");
+                scrFile.WriteLine("(command \"._move\" (entlast) \"\" (cdr (assoc 10 (entget (entlast)))) \"" + p.X.ToString("0.00", CultureInfo.InvariantCulture) + "," + p.Y.ToString("0.00", CultureInfo.InvariantCulture) + "\")");
             }
             // This returns the folder, not the script path; the caller must append InsOLE.scr to
             // it to run the script.

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -21,9 +22,13 @@ public class InsoleTests
             bitmap.Save(image);
         }
 
+        // A locale with a decimal comma must not change the script's points.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         ResultBuffer result = new DLLWraper().dimgole(new ResultBuffer(
             new TypedValue((int)LispDataType.Text, image),
             new TypedValue((int)LispDataType.Point3d, new Point3d(12.5, 3, 0))));
+        CultureInfo.CurrentCulture = culture;
 
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CADPower\\InsOLE");
         Assert.Equal(folder, result.AsArray()[0].Value);
