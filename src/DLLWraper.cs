@@ -289,13 +289,23 @@ namespace iutility
             }
             else
             {
-                // Upload catches its own exceptions and shows them in a message box, so this
-                // success message is returned even after a failed transfer.
-                Upload(uri.Host, ftpusername, ftppassword, ftpdir, file.FullName);
-                rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Upload success"));
-                rts.Add(new TypedValue((int)LispDataType.ListEnd));
-                return rts;
+                // Upload shows a failed transfer in a message box and throws it on, so it is
+                // returned as an error, as in the overwrite branch.
+                try
+                {
+                    Upload(uri.Host, ftpusername, ftppassword, ftpdir, file.FullName);
+                    rts.Add(new TypedValue((int)LispDataType.ListBegin));
+                    rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Upload success"));
+                    rts.Add(new TypedValue((int)LispDataType.ListEnd));
+                    return rts;
+                }
+                catch (System.Exception msg)
+                {
+                    rts.Add(new TypedValue((int)LispDataType.ListBegin));
+                    rts.Add(new TypedValue((int)LispDataType.Text, "Error : " + rbftftpUrl + "/" + file.Name + " - File Upload failed"));
+                    rts.Add(new TypedValue((int)LispDataType.ListEnd));
+                    return rts;
+                }
             }
 
         }
@@ -323,6 +333,7 @@ namespace iutility
             try
             {
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                response.Close();
                 return true;
             }
             catch(WebException ex)
@@ -380,7 +391,7 @@ namespace iutility
                 var request = (FtpWebRequest)WebRequest.Create("ftp://"+url);
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new NetworkCredential(user, password);            
-                request.GetResponse();
+                request.GetResponse().Close();
             }
             catch (WebException)
             {
@@ -416,11 +427,8 @@ namespace iutility
             reqFTP = (FtpWebRequest)FtpWebRequest.Create(serverUri);
             reqFTP.Method = WebRequestMethods.Ftp.UploadFile;
 
-            // The file is read as text and re-encoded as UTF-8, so ContentLength counts encoded
-            // bytes and non-text content is altered.
-            StreamReader sourceStream = new StreamReader(fileName);
-            byte[] fileContents = Encoding.UTF8.GetBytes(sourceStream.ReadToEnd());
-            sourceStream.Close();
+            // The file's bytes are sent as they are, so binary content arrives unchanged.
+            byte[] fileContents = File.ReadAllBytes(fileName);
             reqFTP.ContentLength = fileContents.Length;
 
             reqFTP.Credentials = new NetworkCredential(ftpusername, ftppassword);
@@ -450,11 +458,9 @@ namespace iutility
 
              reqFTP.Method = WebRequestMethods.Ftp.AppendFile;
 
-            // Same text round trip as the upload variant; the bytes are appended to whatever the
-            // request URI names.
-            StreamReader sourceStream = new StreamReader(fileName);
-            byte[] fileContents = Encoding.UTF8.GetBytes(sourceStream.ReadToEnd());
-            sourceStream.Close();
+            // As in the upload variant the file's bytes are sent unchanged; they are appended to
+            // whatever the request URI names.
+            byte[] fileContents = File.ReadAllBytes(fileName);
             reqFTP.ContentLength = fileContents.Length;
 
 
@@ -499,8 +505,7 @@ namespace iutility
             int buffLength = 2048;
             byte[] buff = new byte[buffLength];
             int contentLen;
-            FileStream fs = fileInf.OpenRead();
-
+            using (FileStream fs = fileInf.OpenRead())
             try
             {
                 Stream strm = reqFTP.GetRequestStream();
@@ -517,6 +522,7 @@ namespace iutility
             catch (System.Exception ex)
             {
                 MessageBox.Show(ex.Message, "Upload Error");
+                throw;
             }
 
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
@@ -56,7 +57,19 @@ public class FtpTests
         Assert.Equal(content, ServerCopy);
     }
 
+    [Fact]
+    public void AppendsTheFileBytesUnchanged()
+    {
+        server.UploadString(Folder + "/" + Path.GetFileName(file), "old\n");
+        byte[] binary = { 0x89, 0x50, 0x4E, 0x47, 0xFF, 0x00, 0x80 };
+        File.WriteAllBytes(file, binary);
+
+        Assert.EndsWith("File Append success", Put(file, Folder, User, Password, 2));
+        Assert.Equal(Encoding.ASCII.GetBytes("old\n").Concat(binary), server.DownloadData(Folder + "/" + Path.GetFileName(file)));
+    }
+
     [Theory]
+    [InlineData("ftp://127.0.0.1/missing", Password, 0, "Error : ftp://127.0.0.1/missing/")]
     [InlineData(Folder, Password, 3, "Error: Invalid arguement, Possible overwrite flag")]
     [InlineData("http://127.0.0.1/upload", Password, 1, "Error: Invalid FTP URL")]
     [InlineData(Folder, "wrong", 1, "Error: ftp connection could not be established")]
