@@ -19,7 +19,9 @@ public class FtpTests
     private readonly string file = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N") + ".txt");
     private readonly WebClient server = new WebClient { Credentials = new NetworkCredential(User, Password) };
 
-    private string ServerCopy => server.DownloadString(Folder + "/" + Path.GetFileName(file));
+    private string Target => Folder + "/" + Path.GetFileName(file);
+
+    private string ServerCopy => server.DownloadString(Target);
 
     /// <summary>Calls MI_PutRemoteFile as AutoCAD does; a timer closes the message boxes that Upload shows.</summary>
     private string Put(params object[] arguments)
@@ -50,7 +52,7 @@ public class FtpTests
     [InlineData(2, "File Append success", "old\nnew\n")]
     public void TheFlagDecidesWhatHappensToAnExistingFile(int flag, string reply, string content)
     {
-        server.UploadString(Folder + "/" + Path.GetFileName(file), "old\n");
+        server.UploadString(Target, "old\n");
         File.WriteAllText(file, "new\n");
 
         Assert.Contains(reply, Put(file, Folder, User, Password, flag));
@@ -60,12 +62,12 @@ public class FtpTests
     [Fact]
     public void AppendsTheFileBytesUnchanged()
     {
-        server.UploadString(Folder + "/" + Path.GetFileName(file), "old\n");
+        server.UploadString(Target, "old\n");
         byte[] binary = { 0x89, 0x50, 0x4E, 0x47, 0xFF, 0x00, 0x80 };
         File.WriteAllBytes(file, binary);
 
         Assert.EndsWith("File Append success", Put(file, Folder, User, Password, 2));
-        Assert.Equal(Encoding.ASCII.GetBytes("old\n").Concat(binary), server.DownloadData(Folder + "/" + Path.GetFileName(file)));
+        Assert.Equal(Encoding.ASCII.GetBytes("old\n").Concat(binary), server.DownloadData(Target));
     }
 
     [Theory]
