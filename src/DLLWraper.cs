@@ -111,7 +111,7 @@ namespace iutility
             // makes GetValue throw, which the matching catch turns into an error.
             Array rbfArgsArr = rbfArgs.AsArray();
             string rbfFile;
-            string rbftftpUrl;
+            string rbfFtpUrl;
             string ftpusername;
             string ftppassword;
             int operation;
@@ -134,7 +134,7 @@ namespace iutility
 
             try
             {
-                rbftftpUrl = Convert.ToString(((TypedValue)(rbfArgsArr.GetValue(1))).Value);
+                rbfFtpUrl = Convert.ToString(((TypedValue)(rbfArgsArr.GetValue(1))).Value);
             }
             catch (System.Exception msg)
             {
@@ -186,7 +186,7 @@ namespace iutility
 
             // A malformed URL throws here and is not caught, so the exception reaches AutoCAD
             // instead of becoming an error string.
-            Uri uri = new Uri(rbftftpUrl);
+            Uri uri = new Uri(rbfFtpUrl);
          
             FileInfo file = new FileInfo(rbfFile);
  
@@ -238,13 +238,13 @@ namespace iutility
 
             // The existence check builds the target as URL + "/" + name, so a URL that already
             // ends in a slash yields a double slash here.
-            if (CheckIfFileExistsOnServer(rbftftpUrl + "/" + file.Name, ftpusername, ftppassword))
+            if (CheckIfFileExistsOnServer(rbfFtpUrl + "/" + file.Name, ftpusername, ftppassword))
             {
 
                 if (overwrite == 0)
                 {
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                    rts.Add(new TypedValue((int)LispDataType.Text, "Error: file already exists " + rbftftpUrl));
+                    rts.Add(new TypedValue((int)LispDataType.Text, "Error: file already exists " + rbfFtpUrl));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
                     return rts;
                 }
@@ -254,17 +254,17 @@ namespace iutility
                     {
                         // The old file is deleted before uploading; if the upload then fails, the
                         // server is left without either copy.
-                        DeleteFile(rbftftpUrl + "/" + file.Name, ftpusername, ftppassword);
+                        DeleteFile(rbfFtpUrl + "/" + file.Name, ftpusername, ftppassword);
                         Upload(uri.Host, ftpusername, ftppassword, ftpdir, file.FullName);
                         rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                        rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Upload success"));
+                        rts.Add(new TypedValue((int)LispDataType.Text, rbfFtpUrl + "/" + file.Name + " - File Upload success"));
                         rts.Add(new TypedValue((int)LispDataType.ListEnd));
                         return rts;
                     }
                     catch (System.Exception msg)
                     {
                         rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                        rts.Add(new TypedValue((int)LispDataType.Text, "Error : " + rbftftpUrl + "/" + file.Name + " - File Upload Overwrite failed"));
+                        rts.Add(new TypedValue((int)LispDataType.Text, "Error : " + rbfFtpUrl + "/" + file.Name + " - File Upload Overwrite failed"));
                         rts.Add(new TypedValue((int)LispDataType.ListEnd));
                         return rts;
                     }
@@ -273,9 +273,9 @@ namespace iutility
                 {
                     // The return value is ignored, so this branch always reports success unless
                     // AppendFileOnServer throws. The bytes go to the file's URL, as in the check above.
-                    bool res = AppendFileOnServer(new Uri(rbftftpUrl + "/" + file.Name), ftpusername, ftppassword, file.FullName);
+                    bool res = AppendFileOnServer(new Uri(rbfFtpUrl + "/" + file.Name), ftpusername, ftppassword, file.FullName);
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                    rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Append success"));
+                    rts.Add(new TypedValue((int)LispDataType.Text, rbfFtpUrl + "/" + file.Name + " - File Append success"));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
                     return rts;
                 }
@@ -295,14 +295,14 @@ namespace iutility
                 {
                     Upload(uri.Host, ftpusername, ftppassword, ftpdir, file.FullName);
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                    rts.Add(new TypedValue((int)LispDataType.Text, rbftftpUrl + "/" + file.Name + " - File Upload success"));
+                    rts.Add(new TypedValue((int)LispDataType.Text, rbfFtpUrl + "/" + file.Name + " - File Upload success"));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
                     return rts;
                 }
                 catch (System.Exception msg)
                 {
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
-                    rts.Add(new TypedValue((int)LispDataType.Text, "Error : " + rbftftpUrl + "/" + file.Name + " - File Upload failed"));
+                    rts.Add(new TypedValue((int)LispDataType.Text, "Error : " + rbfFtpUrl + "/" + file.Name + " - File Upload failed"));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
                     return rts;
                 }
