@@ -384,11 +384,11 @@ namespace iutility
         /// <summary>
         /// Only WebException is treated as failure; other exceptions propagate to the caller.
         /// </summary>
-        private bool isValidConnection(string url,string user,string password)
+        private bool isValidConnection(string host,string user,string password)
         {
             try
             {
-                var request = (FtpWebRequest)WebRequest.Create("ftp://"+url);
+                var request = (FtpWebRequest)WebRequest.Create("ftp://"+host);
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new NetworkCredential(user, password);            
                 request.GetResponse().Close();
