@@ -52,11 +52,11 @@ namespace iutility
 
             // The canvas is 5 pixels larger on each side, so a 200x100 image becomes 205x105 with
             // a blank strip along the right and bottom edges.
-            Bitmap flip = new Bitmap(img.Width + 5, img.Height + 5);
+            Bitmap canvas = new Bitmap(img.Width + 5, img.Height + 5);
             // The source DPI is copied so the pasted image keeps the same physical size as the
             // original file.
-            flip.SetResolution(img.HorizontalResolution, img.VerticalResolution);
-            using (Graphics gr = Graphics.FromImage(flip))
+            canvas.SetResolution(img.HorizontalResolution, img.VerticalResolution);
+            using (Graphics gr = Graphics.FromImage(canvas))
             {
                 gr.TranslateTransform(0, img.Height);
                 gr.TranslateTransform(0, -img.Height);
@@ -66,8 +66,8 @@ namespace iutility
 
             // The image goes through a JPEG file and is then reloaded, so the clipboard gets the
             // JPEG-compressed pixels rather than the in-memory bitmap.
-            flip.Save(defaultImgPath, System.Drawing.Imaging.ImageFormat.Jpeg);
-            flip.Dispose();
+            canvas.Save(defaultImgPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            canvas.Dispose();
             // Image.FromFile keeps img.jpg locked until the image is disposed, and the delete
             // above needs that file unlocked on the next call.
             Image i = Image.FromFile(defaultImgPath);
