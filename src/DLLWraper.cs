@@ -114,7 +114,6 @@ namespace iutility
             string rbfFtpUrl;
             string ftpusername;
             string ftppassword;
-            int operation;
 
             // Every outcome, success or error, is returned as a one-element LISP list holding a
             // single message string.
@@ -273,7 +272,7 @@ namespace iutility
                 {
                     // The return value is ignored, so this branch always reports success unless
                     // AppendFileOnServer throws. The bytes go to the file's URL, as in the check above.
-                    bool res = AppendFileOnServer(new Uri(rbfFtpUrl + "/" + file.Name), ftpusername, ftppassword, file.FullName);
+                    AppendFileOnServer(new Uri(rbfFtpUrl + "/" + file.Name), ftpusername, ftppassword, file.FullName);
                     rts.Add(new TypedValue((int)LispDataType.ListBegin));
                     rts.Add(new TypedValue((int)LispDataType.Text, rbfFtpUrl + "/" + file.Name + " - File Append success"));
                     rts.Add(new TypedValue((int)LispDataType.ListEnd));
@@ -586,7 +585,7 @@ namespace iutility
                                 // GetPoint3dAt includes the lightweight polyline's elevation and
                                 // plane, so the points are world coordinates, not raw 2D vertices.
                                 Point3d pt = pl.GetPoint3dAt(i);
-                                retval.Add(new TypedValue((int)LispDataType.Point3d, new Point3d(pt.X, pt.Y, pt.Z)));
+                                retval.Add(new TypedValue((int)LispDataType.Point3d, pt));
                             }
                             retval.Add(new TypedValue((int)LispDataType.ListEnd));
                         }
